@@ -1,7 +1,7 @@
 using System;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.Rendering;
-using MigraDoc.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.Rendering;
+using MigraDocCore.DocumentObjectModel.Tables;
 using SharedLibrary.BusinessObjects;
 using SharedLibrary.BusinessObjects.Results;
 
@@ -50,7 +50,7 @@ namespace SharedLibrary.Reports
 
 			// True requests Unicode text output, so names outside a single-byte code page can
 			// still be shown.
-			PdfDocumentRenderer pdfRenderer = new PdfDocumentRenderer(true, PdfSharp.Pdf.PdfFontEmbedding.Default);
+			PdfDocumentRenderer pdfRenderer = new PdfDocumentRenderer(true);
 			pdfRenderer.Document = document;
 			pdfRenderer.RenderDocument();
 

@@ -74,7 +74,20 @@ namespace SharedLibrary {
         }
 
         private void EmailWindow_Loaded(object sender, RoutedEventArgs e) {
+            host.Text = settings.emailHost;
+            port.Text = settings.emailPort.ToString();
+            useTLS.IsChecked = settings.emailUseTLS;
+            username.Text = settings.emailUsername;
             password.Password = settings.emailPassword;
+            from.Text = settings.emailSenderAddress;
+            fromName.Text = settings.emailSenderName;
+            recipients.Text = settings.emailRecipients;
+            title.Text = settings.emailSubject;
+            body.Text = settings.emailBody;
+            sendMatch.IsChecked = settings.emailAttachMatch;
+            sendPDFResults.IsChecked = settings.emailAttachPDFResult;
+            sendHTMLResults.IsChecked = settings.emailAttachHTMLResult;
+            sendXMLResults.IsChecked = settings.emailAttachXMLResult;
 
             if (match == null) {
                 sendMatch.IsEnabled = false;

@@ -18,6 +18,7 @@ using SharedLibrary.BusinessObjects.Results;
 using SharedLibrary.Logic;
 using SharedLibrary.Reports;
 using SharedLibrary.UIObjects;
+using StageResult = SharedLibrary.UIObjects.StageResult;
 using SharedLibrary.Utils;
 using SharedInterfaces.ModuleInterfaces;
 using System.Windows.Documents;
@@ -2015,6 +2016,7 @@ namespace SharedLibrary
             // One class handler for every FrameworkElement sends all tooltips to the status bar
             // instead of a popup. It is static because it is registered once for the type.
             EventManager.RegisterClassHandler(typeof(FrameworkElement), FrameworkElement.ToolTipOpeningEvent, new ToolTipEventHandler(ToolTipHandler));
+            EventManager.RegisterClassHandler(typeof(FrameworkElement), FrameworkElement.MouseLeaveEvent, new MouseEventHandler(ToolTipClearHandler));
             previousStageCommand.InputGestures.Add(new KeyGesture(Key.P, ModifierKeys.Control));
             nextStageCommand.InputGestures.Add(new KeyGesture(Key.N, ModifierKeys.Control));
             newStageCommand.InputGestures.Add(new KeyGesture(Key.W, ModifierKeys.Control));
