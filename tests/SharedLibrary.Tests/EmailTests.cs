@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Mail;
 using netDumbster.smtp;
+using SharedLibrary.BusinessObjects;
 using SharedInterfaces.Utils;
 using SharedLibrary.BusinessObjects.Results;
 using SharedLibrary.Reports;
@@ -24,8 +25,9 @@ namespace SharedLibrary.Tests
             {
                 helper.SetServer("localhost", server.Configuration.Port, false);
                 helper.SetSender("office@match.example", "Match office");
+                Match match = MatchFileTests.SampleMatch();
                 MemoryStream report = new MemoryStream();
-                new HTMLBasicRaportProducer(MatchFileTests.SampleMatch(), new MatchResults(MatchFileTests.SampleMatch())).Save(report);
+                new HTMLBasicRaportProducer(match, new MatchResults(match)).Save(report);
                 Attachment attachment = new Attachment(new MemoryStream(report.ToArray()), "2011-05-07_SpringCup.html", "text/html");
 
                 helper.SendEmail(new[] { "anna@match.example", "bob@match.example" }, "Results", "Results attached.", new[] { attachment });
