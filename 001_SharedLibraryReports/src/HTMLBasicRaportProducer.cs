@@ -41,11 +41,12 @@ namespace SharedLibrary.Reports
 			}
 			catch (Exception exception)
 			{
+				throw;
 			}
 		}
 
 		/// <summary>
-		/// Closing the writer also closes the passed stream. Write errors are swallowed.
+		/// Closing the writer also closes the passed stream. Write errors reach the caller.
 		/// </summary>
 		public override void Save(System.IO.Stream stream)
 		{
@@ -62,6 +63,7 @@ namespace SharedLibrary.Reports
 			}
 			catch (Exception exception)
 			{
+				throw;
 			}
 			finally
 			{

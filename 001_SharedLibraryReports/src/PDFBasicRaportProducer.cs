@@ -27,8 +27,7 @@ namespace SharedLibrary.Reports
 		#region "save methods"
 
 		/// <summary>
-		/// The file stream is disposed after the save; any error is swallowed and the caller is not
-		/// told.
+		/// The file stream is disposed after the save; any error reaches the caller.
 		/// </summary>
 		public override void Save(string path)
 		{
@@ -41,6 +40,7 @@ namespace SharedLibrary.Reports
 			}
 			catch (Exception exception)
 			{
+				throw;
 			}
 		}
 

@@ -29,8 +29,7 @@ namespace SharedLibrary.Reports
 		#region "save methods"
 
 		/// <summary>
-		/// Errors opening or writing the file are swallowed, so a failed save leaves no sign to the
-		/// caller.
+		/// Errors opening or writing the file reach the caller.
 		/// </summary>
 		public override void Save(String path)
 		{
@@ -41,6 +40,7 @@ namespace SharedLibrary.Reports
 			}
 			catch (Exception exception)
 			{
+				throw;
 			}
 		}
 
@@ -72,6 +72,7 @@ namespace SharedLibrary.Reports
 			}
 			catch (Exception exception)
 			{
+				throw;
 			}
 			finally
 			{

@@ -95,6 +95,18 @@ namespace SharedLibrary.Tests
         }
 
         [Fact]
+        public void EmptyListsLoadBack()
+        {
+            List<Stage> stages = new List<Stage> { new Stage(1, "Speed", 4, 20, Stage.stageTypes[0], new List<Result>()), new Stage(2, "Accuracy", 4, 20, Stage.stageTypes[1], new List<Result>()) };
+            Match loaded = LoadCompressed(SaveCompressed(new Match("Spring Cup", new DateTime(2011, 5, 7), new List<Person>(), stages)));
+
+            Assert.Empty(loaded.persons);
+            Assert.Equal(new[] { "Speed", "Accuracy" }, loaded.stages.ConvertAll(s => s.name));
+            Assert.Empty(loaded.stages[0].results);
+            Assert.Empty(LoadCompressed(SaveCompressed(new Match("Spring Cup", new DateTime(2011, 5, 7), new List<Person>(), new List<Stage>()))).stages);
+        }
+
+        [Fact]
         public void StageWithoutScoringMethodLoadsAsFirstType()
         {
             string xml = SampleXml().Replace("<ScoringMethod>" + Stage.stageTypes[1] + "</ScoringMethod>", "");
@@ -142,6 +154,19 @@ namespace SharedLibrary.Tests
             Assert.False(persons[1].major);
 
             Assert.Null(Person.LoadPersons(XmlReader.Create(new StringReader("<Match><Person /></Match>"))));
+            Assert.Empty(Person.LoadPersons(XmlReader.Create(new StringReader("<Persons />"))));
+
+            // Persons as Person.Save writes them, Id included; the ids are not taken.
+            StringBuilder saved = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(saved))
+            {
+                writer.WriteStartElement("Persons");
+                SampleMatch().persons.ForEach(p => p.Save(writer));
+                writer.WriteEndElement();
+            }
+            persons = Person.LoadPersons(XmlReader.Create(new StringReader(saved.ToString())));
+            Assert.Equal(new[] { "Anna", "Bob", "Carl" }, persons.ConvertAll(p => p.name));
+            Assert.Equal(new[] { 0, 0, 0 }, persons.ConvertAll(p => p.id));
         }
     }
 }

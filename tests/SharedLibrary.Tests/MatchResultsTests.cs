@@ -97,6 +97,20 @@ namespace SharedLibrary.Tests
             Assert.Equal(FormatUtil.FormatTime(12.25), (string)accuracy.Element("Person").Attribute("time"));
         }
 
+        [Theory]
+        [InlineData("pdf")]
+        [InlineData("html")]
+        [InlineData("xml")]
+        public void FailedReportSaveThrows(string format)
+        {
+            MatchResults results = new MatchResults(match);
+            BasicRaportProducerBase producer = format == "pdf" ? new PDFBasicRaportProducer(match, results)
+                : format == "html" ? (BasicRaportProducerBase)new HTMLBasicRaportProducer(match, results) : new XMLBasicRaportProducer(match, results);
+
+            Assert.ThrowsAny<IOException>(() => producer.Save(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "report." + format)));
+            Assert.ThrowsAny<Exception>(() => producer.Save(new MemoryStream(new byte[0], false)));
+        }
+
         [Fact]
         public void PdfReportIsARealPdf()
         {

@@ -100,19 +100,24 @@ namespace SharedLibrary.BusinessObjects
 			date  = input.ReadContentAsDateTime();
 			input.ReadEndElement();
 			
+			// An empty list is saved as a self-closing element, which has no end tag to read.
+			bool noPersons = input.IsStartElement("Persons") && input.IsEmptyElement;
 			input.ReadStartElement("Persons");
 			Person person;
 			// Person.Load and Stage.Load return null at the first non-matching element, which ends
 			// each list.
 			while((person = Person.Load(input)) != null) 
 				persons.Add(person);
-			input.ReadEndElement();
+			if (!noPersons)
+				input.ReadEndElement();
 			
+			bool noStages = input.IsStartElement("Stages") && input.IsEmptyElement;
 			input.ReadStartElement("Stages");
 			Stage stage;
 			while((stage = Stage.Load(input)) != null)
 				stages.Add(stage);
-		    input.ReadEndElement();			
+			if (!noStages)
+			    input.ReadEndElement();			
 
 			input.ReadEndElement();
 

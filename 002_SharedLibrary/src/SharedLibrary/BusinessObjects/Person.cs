@@ -154,13 +154,17 @@ namespace SharedLibrary.BusinessObjects
 
             int id = 0;
             input.ReadStartElement("Person");
-            // Generic persons carry no Id element and keep id 0; for non-generic records the Id
-            // element must come first or ReadStartElement throws.
+            // Generic persons keep id 0, and an Id element, if present, is skipped; for non-generic
+            // records the Id element must come first or ReadStartElement throws.
             if (!genericPerson)
             {
                 input.ReadStartElement("Id");
                 id = input.ReadContentAsInt();
                 input.ReadEndElement();
+            }
+            else if (input.IsStartElement("Id"))
+            {
+                input.Skip();
             }
             string name = input.ReadElementContentAsString("Name", "");
             string division = input.ReadElementContentAsString("Division", "");
@@ -199,6 +203,8 @@ namespace SharedLibrary.BusinessObjects
             if (!input.IsStartElement("Persons"))
                 return null;
 
+            // An empty list may be a self-closing element, which has no end tag to read.
+            bool noPersons = input.IsEmptyElement;
             input.ReadStartElement("Persons");
 
             Person p;
@@ -208,7 +214,10 @@ namespace SharedLibrary.BusinessObjects
             {
                 persons.Add(p);
             }
-            input.ReadEndElement();
+            if (!noPersons)
+            {
+                input.ReadEndElement();
+            }
 
             return persons;
         }

@@ -138,13 +138,16 @@ namespace SharedLibrary.BusinessObjects
                 type = stageTypes[0];
             }
 
+            // No results are saved as a self-closing element, which has no end tag to read.
+            bool noResults = input.IsStartElement("Results") && input.IsEmptyElement;
             input.ReadStartElement("Results");
 
             Result resultLoad;
             while ((resultLoad = Result.Load(input)) != null)
                 resultsLoaded.Add(resultLoad);
 
-            input.ReadEndElement();
+            if (!noResults)
+                input.ReadEndElement();
 
             input.ReadEndElement();
 
