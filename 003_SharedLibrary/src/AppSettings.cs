@@ -1,4 +1,6 @@
 using System;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace SharedLibrary {
     /// <summary>
@@ -115,9 +117,23 @@ namespace SharedLibrary {
             get;
             set;
         }
+        // Never written to the settings file as plain text; emailPasswordProtected holds it there.
+        // A plain password in an older settings file is still read.
         public string emailPassword {
             get;
             set;
+        }
+        public bool ShouldSerializeemailPassword() {
+            return false;
+        }
+        // The password encrypted for the current Windows user.
+        public string emailPasswordProtected {
+            get {
+                return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(emailPassword), null, DataProtectionScope.CurrentUser));
+            }
+            set {
+                emailPassword = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(value), null, DataProtectionScope.CurrentUser));
+            }
         }
         public string emailSenderAddress {
             get;

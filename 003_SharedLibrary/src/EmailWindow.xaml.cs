@@ -187,9 +187,13 @@ namespace SharedLibrary {
 
         /// <summary>
         /// Builds the date plus the letters and digits of the match name, e.g. "Spring Cup 2" on
-        /// 2011-05-07 gives "2011-05-07_SpringCup2.pdf".
+        /// 2011-05-07 gives "2011-05-07_SpringCup2.pdf". Without a match only the results are
+        /// sent, named "Results.pdf".
         /// </summary>
         private String MakeFilename(String extension) {
+            if (match == null) {
+                return "Results." + extension;
+            }
             char[] matchName = match.name.ToCharArray();
             StringBuilder filename = new StringBuilder(match.date.ToString("yyyy-MM-dd_"));
 

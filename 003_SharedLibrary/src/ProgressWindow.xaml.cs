@@ -136,6 +136,11 @@ namespace SharedLibrary {
                         continue;
                     }
 
+                    // Success is set before the UI loop can see the final index and close the
+                    // window, so the owner never reads it too early.
+                    if (id == tasks.Length) {
+                        success = true;
+                    }
                     currentTask = id;
                     Interlocked.Exchange(ref resourceLocked, 0);
 
@@ -147,8 +152,6 @@ namespace SharedLibrary {
 
                     ++id;
                 }
-
-                success = true;
             } catch (Exception) {
                 //Fix stuff and prepare to close
                 onFailure.task.Invoke();

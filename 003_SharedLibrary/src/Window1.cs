@@ -709,7 +709,7 @@ namespace SharedLibrary
                     }
                 }
                 UIEnable();
-                UIRefreshMatch();
+                UIRefresh();
             }
             catch (Exception ex)
             {
