@@ -117,7 +117,7 @@ namespace SharedLibrary.BusinessObjects
 			while((stage = Stage.Load(input)) != null)
 				stages.Add(stage);
 			if (!noStages)
-			    input.ReadEndElement();			
+				input.ReadEndElement();
 
 			input.ReadEndElement();
 
