@@ -34,15 +34,7 @@ namespace SharedLibrary.Reports
 		{
 			ProduceReport();
 
-			try
-			{
-				Save(new System.IO.FileStream(path, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.Read));
-
-			}
-			catch (Exception exception)
-			{
-				throw;
-			}
+			Save(new System.IO.FileStream(path, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.Read));
 		}
 
 		/// <summary>
@@ -60,10 +52,6 @@ namespace SharedLibrary.Reports
 				sr = new System.IO.StreamWriter(stream);
 				sr.Write(htmlContent.ToString());
 				sr.Flush();
-			}
-			catch (Exception exception)
-			{
-				throw;
 			}
 			finally
 			{

@@ -31,16 +31,9 @@ namespace SharedLibrary.Reports
 		/// </summary>
 		public override void Save(string path)
 		{
-			try
+			using (System.IO.FileStream stream = new System.IO.FileStream(path, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.Read))
 			{
-				using (System.IO.FileStream stream = new System.IO.FileStream(path, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.Read))
-				{
-					Save(stream);
-				}
-			}
-			catch (Exception exception)
-			{
-				throw;
+				Save(stream);
 			}
 		}
 
@@ -183,8 +176,8 @@ namespace SharedLibrary.Reports
 
 		/// <summary>
 		/// Five columns for four headings: the name heading spans the id and name columns through
-		/// MergeRight, giving widths 1+2+3+1+7 = 14 cm, inside the 18 cm page width less 3 cm of
-		/// margins on an A4 page.
+		/// MergeRight, giving widths 1+2+3+1+7 = 14 cm, inside the 18 cm that 3 cm of margins leave
+		/// on a 21 cm wide A4 page.
 		/// </summary>
 		protected override void AddMatchResultHeader(string position, string percent, string points, string name)
 		{

@@ -33,15 +33,7 @@ namespace SharedLibrary.Reports
 		/// </summary>
 		public override void Save(String path)
 		{
-			try
-			{
-				Save(new System.IO.FileStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.Read));
-				
-			}
-			catch (Exception exception)
-			{
-				throw;
-			}
+			Save(new System.IO.FileStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.Read));
 		}
 
 		/// <summary>
@@ -69,10 +61,6 @@ namespace SharedLibrary.Reports
 
 				output.WriteEndElement();
 				output.Flush();
-			}
-			catch (Exception exception)
-			{
-				throw;
 			}
 			finally
 			{
