@@ -36,17 +36,17 @@ namespace ModuleLibrary.DelegateBase
         {
             if (!ModuleEnabled())
                 return null;
-            Assembly casterModuleAssembly = null;
+            Assembly moduleAssembly = null;
             try
             {
-                casterModuleAssembly = Assembly.LoadFile(Path.GetFullPath(assemblyName));
+                moduleAssembly = Assembly.LoadFile(Path.GetFullPath(assemblyName));
             }
             catch (Exception) { return null; }
 
             object obj = null;
             try
             {
-                obj = casterModuleAssembly.CreateInstance(entryClassName, false, BindingFlags.CreateInstance, null, new object[0], null, null);
+                obj = moduleAssembly.CreateInstance(entryClassName, false, BindingFlags.CreateInstance, null, new object[0], null, null);
             }
             catch (Exception) { }
             if (obj == null)

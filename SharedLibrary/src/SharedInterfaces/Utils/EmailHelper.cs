@@ -33,9 +33,8 @@ namespace SharedInterfaces.Utils
 			
 			mailMessage.From = sender;
 			
-			MailAddressCollection mac = mailMessage.To;
 			foreach(String recipient in recipients) {
-				mac.Add(new MailAddress(recipient));
+				mailMessage.To.Add(new MailAddress(recipient));
 			}
 			
 			// Null or empty heading and message become empty strings, both sent as UTF-8.
@@ -55,10 +54,9 @@ namespace SharedInterfaces.Utils
 		    
 		    
 		    if(attachments != null && attachments.Length > 0) {
-		    	AttachmentCollection ac = mailMessage.Attachments;
 		    	// Attachments become owned by the message and are disposed with it in Dispose.
 		    	foreach(Attachment attachment in attachments) {
-		    		ac.Add(attachment);
+		    		mailMessage.Attachments.Add(attachment);
 		    	}
 		    }
 			

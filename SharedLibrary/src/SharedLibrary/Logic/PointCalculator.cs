@@ -25,14 +25,14 @@ namespace SharedLibrary.Logic
 		/// </summary>
 		public static double CalculateHitFactor(Result result) {
 			if(result.time != 0)
-				return PointCalculator.CalculatePoints(result.person, result.score) / (double)result.time;
+				return PointCalculator.CalculatePoints(result.person, result.score) / result.time;
 			else
 				return 0;
 		}
 
 		public static double CalculateHitFactor(double time, int points) {
 			if(time != 0)
-				return (double)points / time;
+				return points / time;
 			else
 				return 0;
 		}

@@ -1,7 +1,7 @@
 namespace SharedLibrary.Logic
 {
     /// <summary>
-    /// Per-zone counts used when scoring; members are read-only.
+    /// Points per hit of each kind, for one power factor; members are read-only.
     /// </summary>
     interface ScoreMultiplier
     {

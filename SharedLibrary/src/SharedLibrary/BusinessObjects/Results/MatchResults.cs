@@ -79,7 +79,7 @@ namespace SharedLibrary.BusinessObjects.Results
 			    			stageResult.stagePoints = stageResult.points;
 			    			// Percent against maxPoints; with maxPoints 0 this gives NaN or
 			    			// infinity, and the setter stores NaN as 0.
-			    			stageResult.percent = (double)stageResult.points / (double)stage.maxPoints;
+			    			stageResult.percent = (double)stageResult.points / stage.maxPoints;
 			    			resultStage[personClass].results.Add(stageResult);
 			    		}
 			    		
