@@ -42,28 +42,28 @@ namespace SharedLibrary {
             string param = parameter.Trim();
 
             if ("-fontsize".Equals(param)) {
-                int temp;
-                if (Int32.TryParse(value, out temp)) {
+                int size;
+                if (Int32.TryParse(value, out size)) {
                     // Clamped to -5..10, so "-fontsize=20" stores 10.
-                    if (temp < -5) {
-                        temp = -5;
-                    } else if (temp > 10) {
-                        temp = 10;
+                    if (size < -5) {
+                        size = -5;
+                    } else if (size > 10) {
+                        size = 10;
                     }
-                    parameters["fontsize"] = temp;
+                    parameters["fontsize"] = size;
                 }
             } else if ("-fullscreen".Equals(param)) {
                 parameters["fullscreen"] = "";
             } else if ("-backup".Equals(param)) {
-                int temp;
-                if (Int32.TryParse(value, out temp)) {
+                int count;
+                if (Int32.TryParse(value, out count)) {
                     // Clamped to 0..10, so "-backup=-3" stores 0.
-                    if (temp < 0) {
-                        temp = 0;
-                    } else if (temp > 10) {
-                        temp = 10;
+                    if (count < 0) {
+                        count = 0;
+                    } else if (count > 10) {
+                        count = 10;
                     }
-                    parameters["backup"] = temp;
+                    parameters["backup"] = count;
                 }
             } else if ("-boldfont".Equals(param)) {
                 parameters["boldfont"] = "";

@@ -110,7 +110,7 @@ namespace SharedLibrary {
 
                 if (localTask >= 0 && localTask < tasks.Length) {
                     task.Content = tasks[localTask].name;
-                    progress.Value = (double)localTask;
+                    progress.Value = localTask;
 
                     this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new UpdateUITask(UpdateProgress));
                 } else if (localTask >= tasks.Length) {
@@ -158,7 +158,7 @@ namespace SharedLibrary {
 
                 while (Interlocked.Exchange(ref resourceLocked, 1) != 0) {
                     Thread.Sleep(0);
-                }//Set task >= tasks.Length to hide the preogresswindow and return to main thread
+                }//Set task >= tasks.Length to hide the progress window and return to main thread
                 currentTask = tasks.Length;
                 Interlocked.Exchange(ref resourceLocked, 0);
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Globalization;
 using System.IO;
 using System.IO.Compression;
@@ -23,8 +22,6 @@ using SharedLibrary.Utils;
 using SharedInterfaces.ModuleInterfaces;
 using System.Windows.Documents;
 using System.Windows.Media;
-using System.Security.Cryptography.X509Certificates;
-using System.Windows.Markup;
 
 namespace SharedLibrary
 {
@@ -438,12 +435,12 @@ namespace SharedLibrary
         {
             uiFontSize = size;
             // The size setting is an offset added to each base size. Offset +2 gives body text 14,
-            // the title 27 and the help heading 22.
+            // the match title 27 and the help title 22.
             FontSize = 12 + size;
-            label1.FontSize = 25 + size;
-            label26.FontSize = 20 + size;
-            textBlock2.FontSize = 14 + size;
-            label28.FontSize = 16 + size;
+            matchTitle.FontSize = 25 + size;
+            helpTitle.FontSize = 20 + size;
+            contactText.FontSize = 14 + size;
+            helpHeading.FontSize = 16 + size;
         }
 
         private void UIEnable()
@@ -833,7 +830,7 @@ namespace SharedLibrary
 
             // The export choices are shown in a popup next to the button. StaysOpen false closes
             // it on any outside click.
-            System.Windows.Controls.Primitives.Popup popup = new System.Windows.Controls.Primitives.Popup();
+            Popup popup = new Popup();
             popup.Child = menu;
             popup.Placement = PlacementMode.Right;
             popup.PlacementTarget = exportReport;
@@ -1031,23 +1028,23 @@ namespace SharedLibrary
         private void importCompetitorsCSV_Click(object sender, RoutedEventArgs e)
         {
             // Open file dialog
-            OpenFileDialog sfd = new OpenFileDialog();
-            sfd.RestoreDirectory = true;
-            sfd.AddExtension = true;
-            sfd.CheckPathExists = true;
-            sfd.ValidateNames = true;
-            sfd.CheckFileExists = true;
-            sfd.Multiselect = false;
-            sfd.Filter = "CSV files (*.csv)|*.csv";
-            sfd.DefaultExt = "CSV files (*.csv)|*.csv";
-            bool? result = sfd.ShowDialog(this);
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.RestoreDirectory = true;
+            openFileDialog.AddExtension = true;
+            openFileDialog.CheckPathExists = true;
+            openFileDialog.ValidateNames = true;
+            openFileDialog.CheckFileExists = true;
+            openFileDialog.Multiselect = false;
+            openFileDialog.Filter = "CSV files (*.csv)|*.csv";
+            openFileDialog.DefaultExt = "CSV files (*.csv)|*.csv";
+            bool? result = openFileDialog.ShowDialog(this);
 
             Stream stream = null;
             try
             {
                 if (result.HasValue && result.Value)
                 {
-                    stream = sfd.OpenFile();
+                    stream = openFileDialog.OpenFile();
                     List<Person> persons = Person.LoadPersons(new StreamReader(stream));
                     // A null or empty list cancels the import. The finally block still closes the
                     // stream.
@@ -1092,16 +1089,16 @@ namespace SharedLibrary
         private void importCompetitorsXML_Click(object sender, RoutedEventArgs e)
         {
             // Open file dialog
-            OpenFileDialog sfd = new OpenFileDialog();
-            sfd.RestoreDirectory = true;
-            sfd.AddExtension = true;
-            sfd.CheckPathExists = true;
-            sfd.ValidateNames = true;
-            sfd.CheckFileExists = true;
-            sfd.Multiselect = false;
-            sfd.Filter = "XML files (*.xml)|*.xml";
-            sfd.DefaultExt = "XML files (*.xml)|*.xml";
-            bool? result = sfd.ShowDialog(this);
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.RestoreDirectory = true;
+            openFileDialog.AddExtension = true;
+            openFileDialog.CheckPathExists = true;
+            openFileDialog.ValidateNames = true;
+            openFileDialog.CheckFileExists = true;
+            openFileDialog.Multiselect = false;
+            openFileDialog.Filter = "XML files (*.xml)|*.xml";
+            openFileDialog.DefaultExt = "XML files (*.xml)|*.xml";
+            bool? result = openFileDialog.ShowDialog(this);
 
             Stream stream = null;
             try
@@ -1115,7 +1112,7 @@ namespace SharedLibrary
                     xmlSettings.IgnoreWhitespace = true;
                     xmlSettings.ValidationType = ValidationType.None;
                     xmlSettings.ValidationFlags = System.Xml.Schema.XmlSchemaValidationFlags.None;
-                    stream = sfd.OpenFile();
+                    stream = openFileDialog.OpenFile();
                     XmlReader reader = XmlReader.Create(stream, xmlSettings);
                     List<Person> persons = Person.LoadPersons(reader);
                     if (persons == null || persons.Count == 0)
@@ -1811,9 +1808,9 @@ namespace SharedLibrary
             // Presence is checked by person id, so a person is never given a second result on the
             // same stage.
             HashSet<int> personIds = new HashSet<int>();
-            foreach (Result stageResult in stage.results)
+            foreach (Result result in stage.results)
             {
-                personIds.Add(stageResult.person.id);
+                personIds.Add(result.person.id);
             }
             foreach (Person person in match.persons)
             {
